@@ -107,14 +107,15 @@ namespace MagicWeapon
                 if (config.DebugOutput) {
                     LogHelper.WriteToFile("in OnMainAgentWieldedItemChange", "BloodLogic", "*");
                 }
-                // An empty hand leaves the current state unchanged, so the light and effects stay
-                // on after sheathing.
+                // An empty hand turns the light and effects off, as another weapon does.
                 if (!Agent.Main.WieldedWeapon.IsEmpty) {
                     if (Agent.Main.WieldedWeapon.GetModifiedItemName().ToString() == config.Weapon) {
                         SetBloodEnable(true);
                     } else {
                         SetBloodEnable(false);
                     }
+                } else {
+                    SetBloodEnable(false);
                 }
 
             } catch (Exception e) {
@@ -140,9 +141,11 @@ namespace MagicWeapon
                     if (enable) {
                         Skeleton skeleton = Agent.Main.AgentVisuals.GetSkeleton();
                         if (skeleton != (Skeleton)null) {
-                            // A new light is created on each enable, and only the latest one is
-                            // held, so enabling twice leaves an older light on the bone that
-                            // disable cannot remove.
+                            // A new light is created on each enable; the one held before is
+                            // removed first, so enabling twice leaves a single light on the bone.
+                            if (this._BloodSwordLight != (Light)null) {
+                                skeleton.RemoveComponent((GameEntityComponent)this._BloodSwordLight);
+                            }
                             this._BloodSwordLight = Light.CreatePointLight(this._BloodSwordLightRadius);
                             this._BloodSwordLight.Intensity = this._BloodSwordLightIntensity;
                             this._BloodSwordLight.LightColor = this._BloodSwordLightColor;

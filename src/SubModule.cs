@@ -111,9 +111,10 @@ namespace MagicWeapon
                 XmlSerializer serializer = new XmlSerializer(typeof(ConfigParam));
                 // The path is relative to BasePath.Name; a missing file throws and falls into the
                 // defaults below.
-                StreamReader reader = new StreamReader(BasePath.Name + @"Modules/MagicWeapon/config.xml");
-                config = (ConfigParam)serializer.Deserialize(reader);
-                reader.Close();
+                using (StreamReader reader = new StreamReader(BasePath.Name + @"Modules/MagicWeapon/config.xml")) {
+                    config = (ConfigParam)serializer.Deserialize(reader);
+                    reader.Close();
+                }
                 if (config.DebugOutput) {
                     LogHelper.WriteToFile("Vampyric Weapon activé Ratio : " + config.Ratio.ToString()
                     + ",Debug : " + config.DebugOutput.ToString()

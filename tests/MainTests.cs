@@ -131,7 +131,7 @@ namespace MagicWeapon.Tests
         }
 
         [Fact]
-        public void AnotherWeaponRemovesTheLightAndAnEmptyHandChangesNothing()
+        public void AnEmptyHandOrAnotherWeaponRemovesTheLightAndStopsTheHitEffects()
         {
             Start(null);
             Agent.Main = _player;
@@ -139,7 +139,11 @@ namespace MagicWeapon.Tests
             _player.WieldWeapon(new MissionWeapon(_sword));
             Assert.Single(Bone(_player, HandBone));
             _player.WieldWeapon(default(MissionWeapon));
-            Assert.Single(Bone(_player, HandBone));
+            Assert.Empty(Bone(_player, HandBone));
+            Hit(_enemy, _player);
+            Assert.Equal(60f, _player.Health);
+            Assert.Equal(0f, _enemy.GetMorale());
+            _player.WieldWeapon(new MissionWeapon(_sword));
             _player.WieldWeapon(new MissionWeapon(_falchion));
             Assert.Empty(Bone(_player, HandBone));
         }
