@@ -22,15 +22,15 @@ namespace MagicWeapon
         /// One file per day, e.g. MW_2024-05-01.log style names; the date format gives dashes, the
         /// Replace only matters if a culture inserts slashes.
         /// </summary>
-        public static void WriteToFile(string errorMessage, string className, string optioPath = "*") {
+        public static void WriteToFile(string errorMessage, string className, string optionalPath = "*") {
             DateTime timestamp = DateTime.Now;
             string format = String.Format("{0:yyyy-MM-dd}", timestamp);
             string sFilename = String.Format("MW_{0}.log", format);
             sFilename = sFilename.Replace("/", "-");
-            // Only the first caller's path is kept; later optioPath values are ignored. If the
+            // Only the first caller's path is kept; later optionalPath values are ignored. If the
             // first call passes "*", "*" becomes the directory.
             if (thePath == "*") {
-                thePath = optioPath;
+                thePath = optionalPath;
             }
             String fullPath = String.Format("{0}{1}", thePath, sFilename);
             // Creating the directory first is needed, or the File.Create below throws when the log
@@ -144,9 +144,9 @@ namespace MagicWeapon
 
             // A new BloodLogic is added for every mission, all sharing this one config object.
             mission.AddMissionBehaviour(new BloodLogic(config));
-            // bWpnOk is never set to true by CheckInvotory, since it only changes its own copy, so
+            // bWpnOk is never set to true by CheckInventory, since it only changes its own copy, so
             // the search runs on every mission start.
-            CheckInvotory(bWpnOk);
+            CheckInventory(bWpnOk);
             if (config.DebugOutput) {
                 LogHelper.WriteToFile("Enjoy !!", "<< Mission start >>", "*");
             }
@@ -156,7 +156,7 @@ namespace MagicWeapon
         /// Add the weapon if not fund
         /// </summary>
         /// <param name="bWeaponok"></param>
-        private void CheckInvotory(bool bWeaponok)
+        private void CheckInventory(bool bWeaponok)
         {
             AllItemInfo allItem = null;
             // Player battle inventory
