@@ -79,9 +79,8 @@ namespace MagicWeapon
         {
             // Initialisation waits until the main agent exists, which may be several ticks after
             // mission start.
-            bool flag = !this._initialized && Mission.Current != null && Agent.Main != null;
             try {
-                if (flag) {
+                if (!this._initialized && Mission.Current != null && Agent.Main != null) {
                     // Set before Initialize so a throwing Initialize is not retried every tick.
                     _initialized = true;
                     Initialize();
@@ -140,21 +139,21 @@ namespace MagicWeapon
                 if (Agent.Main != null && config.Effect) {
                     if (enable) {
                         Skeleton skeleton = Agent.Main.AgentVisuals.GetSkeleton();
-                        if (skeleton != (Skeleton)null) {
+                        if (skeleton != null) {
                             // A new light is created on each enable; the one held before is
                             // removed first, so enabling twice leaves a single light on the bone.
-                            if (this._BloodSwordLight != (Light)null) {
-                                skeleton.RemoveComponent((GameEntityComponent)this._BloodSwordLight);
+                            if (this._BloodSwordLight != null) {
+                                skeleton.RemoveComponent(this._BloodSwordLight);
                             }
                             this._BloodSwordLight = Light.CreatePointLight(this._BloodSwordLightRadius);
                             this._BloodSwordLight.Intensity = this._BloodSwordLightIntensity;
                             this._BloodSwordLight.LightColor = this._BloodSwordLightColor;
-                            skeleton.AddComponentToBone((int)Game.Current.HumanMonster.MainHandItemBoneIndex, (GameEntityComponent)this._BloodSwordLight);
+                            skeleton.AddComponentToBone(Game.Current.HumanMonster.MainHandItemBoneIndex, this._BloodSwordLight);
                         }
                     } else {
                         Skeleton skeleton = Agent.Main.AgentVisuals.GetSkeleton();
-                        if (skeleton != (Skeleton)null && this._BloodSwordLight != (Light)null) {
-                            skeleton.RemoveComponent((GameEntityComponent)this._BloodSwordLight);
+                        if (skeleton != null && this._BloodSwordLight != null) {
+                            skeleton.RemoveComponent(this._BloodSwordLight);
                         }
                     }
                 }
@@ -196,11 +195,11 @@ namespace MagicWeapon
                     // BloodEffect visual
                     if (config.Effect) {
                         Skeleton skeleton = affectedAgent.AgentVisuals.GetSkeleton();
-                        if (skeleton != (Skeleton)null) {
+                        if (skeleton != null) {
                             // Each hit overwrites _BloodParticle; earlier systems are not kept.
                             this._BloodParticle = ParticleSystem.CreateParticleSystemAttachedToBone("psys_game_burning_agent"
                                 , skeleton
-                                , (int)Game.Current.HumanMonster.ThoraxLookDirectionBoneIndex
+                                , Game.Current.HumanMonster.ThoraxLookDirectionBoneIndex
                                 , ref this._matrixFrame);
                         }
                     }
@@ -232,7 +231,7 @@ namespace MagicWeapon
 
                 // With damage 40 and Ratio 0.005 this heals 0.2 health; a negative Ratio would
                 // drain the player instead.
-                double vampyric = (double)((damage) * config.Ratio);
+                double vampyric = damage * config.Ratio;
                 agent.Health = agent.Health + (float)vampyric;
                 if (agent.Health > health) {
                     agent.Health = health;

@@ -36,12 +36,10 @@ namespace MagicWeapon
             // Creating the directory first is needed, or the File.Create below throws when the log
             // folder is absent.
             if (!Directory.Exists(thePath)) {
-                DirectoryInfo di = Directory.CreateDirectory(thePath);
+                Directory.CreateDirectory(thePath);
             }
-            bool b = System.IO.File.Exists(fullPath);
-            if (!b) {
-                FileStream f = System.IO.File.Create(fullPath);
-                f.Close();
+            if (!System.IO.File.Exists(fullPath)) {
+                System.IO.File.Create(fullPath).Close();
             }
 
             // Write line to the file.
