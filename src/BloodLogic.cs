@@ -13,7 +13,7 @@ namespace MagicWeapon
     /// </summary>
     class BloodLogic : MissionLogic {
         /// <summary>
-        /// Not read in the shown code.
+        /// Not read by this module.
         /// </summary>
         public static bool DropLock = false;
         public ConfigParam config;
@@ -57,7 +57,7 @@ namespace MagicWeapon
                     LogHelper.WriteToFile("ooo Night fight", "BloodLogic", "*");
                 }
             }
-            // Subscribed once per mission through the _initialized guard; no unsubscribe is shown.
+            // Subscribed once per mission through the _initialized guard; no unsubscribe is made.
             Agent.Main.OnMainAgentWieldedItemChange += OnMainAgentWieldedItemChange;
             if (config.DebugOutput) {
                 LogHelper.WriteToFile("Mission Initialized", "BloodLogic", "*");
